@@ -1,0 +1,7 @@
+public sealed class ChatMessage
+{
+    #region Member Variables
+
+    public string time, text;
+    #endregion
+}
