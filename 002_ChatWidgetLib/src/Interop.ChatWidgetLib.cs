@@ -227,6 +227,63 @@ namespace ChatWidgetLib
         [DispId(3)]
         [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
         public virtual extern void clearChatMessage();
+
+        public virtual extern event _DChatWidgetEvents_SendChatMessagesEventHandler SendChatMessages;
+
+        public virtual extern event _DChatWidgetEvents_OnClickLogLinkEventHandler OnClickLogLink;
+    }
+
+    [Guid("F6254557-EC1E-480C-9D24-99452574F381")] [ComImport] [CoClass(typeof(ChatWidgetClass))]
+    public interface ChatWidget : _DChatWidget, _DChatWidgetEvents_Event
+    {
+    }
+
+    [ComEventInterface(typeof(_DChatWidgetEvents), typeof(_DChatWidgetEvents_EventProvider))] [TypeLibType(16)] [ComVisible(false)]
+    public interface _DChatWidgetEvents_Event
+    {
+        event _DChatWidgetEvents_SendChatMessagesEventHandler SendChatMessages;
+
+        event _DChatWidgetEvents_OnClickLogLinkEventHandler OnClickLogLink;
+    }
+
+    sealed internal partial class _DChatWidgetEvents_EventProvider
+    {
+        event _DChatWidgetEvents_SendChatMessagesEventHandler _DChatWidgetEvents_Event.SendChatMessages
+        {
+            add { add_SendChatMessages(value); }
+            remove { remove_SendChatMessages(value); }
+        }
+
+        event _DChatWidgetEvents_OnClickLogLinkEventHandler _DChatWidgetEvents_Event.OnClickLogLink
+        {
+            add { add_OnClickLogLink(value); }
+            remove { remove_OnClickLogLink(value); }
+        }
+
+        public void Finalize()
+        {
+            System.Threading.Monitor.Enter(this);
+            try
+            {
+                if ((m_ConnectionPoint != null))
+                {
+                    foreach (_DChatWidgetEvents_SinkHelper helper in m_aEventSinkHelpers)
+                    {
+                        m_ConnectionPoint.Unadvise(helper.m_dwCookie);
+                    }
+                    m_aEventSinkHelpers.Clear();
+                    System.Runtime.InteropServices.Marshal.ReleaseComObject(m_ConnectionPoint);
+                    m_ConnectionPoint = null;
+                }
+            }
+            catch (System.Exception)
+            {
+            }
+            finally
+            {
+                System.Threading.Monitor.Exit(this);
+            }
+        }
     }
 
 }

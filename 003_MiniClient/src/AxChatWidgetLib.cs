@@ -1,4 +1,4 @@
-public delegate void ElementEventHandler(object sender, StanzaData data);
+public delegate void ElementEventHandler(object sender, agsXMPP.Xml.Dom.Element data);
 
 public delegate void ResultEventHandler(object sender, ChatMessage e);
 

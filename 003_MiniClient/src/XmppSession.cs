@@ -7,6 +7,7 @@ using agsXMPP.protocol.client;
 using agsXMPP.protocol.extensions.ibb;
 using agsXMPP.Xml.Dom;
 using MiniClient;
+using Message = agsXMPP.protocol.client.Message;
 using Version = agsXMPP.protocol.iq.version.Version;
 
 internal sealed class XmppSession
