@@ -137,9 +137,16 @@ namespace MiniClientTests
             return client;
         }
 
-        public static void Dismiss(Form notice)
+        public static bool Dismiss(Form notice)
         {
-            notice.Invoke(new MethodInvoker(notice.Close));
+            try
+            {
+                notice?.Invoke(new MethodInvoker(notice.Close));
+            }
+            catch (InvalidOperationException)
+            {
+            }
+            return true;
         }
 
         public static Form Notice()

@@ -114,6 +114,18 @@ namespace MiniClientTests
         }
 
         [Fact]
+        public void Job04b_DelayedMessagesShowTheirStamp()
+        {
+            Message message = new Message(new Jid("alice@company.local"), MessageType.chat, "sent while away");
+            agsXMPP.Xml.Dom.Element delay = new agsXMPP.Xml.Dom.Element("delay", "urn:xmpp:delay");
+            delay.SetAttribute("stamp", "2026-01-02T03:04:05Z");
+            message.AddChild(delay);
+            this.bob.Send(message);
+            Wait(() => History().Contains("sent while away"));
+            Assert.Contains("at " + new DateTime(2026, 1, 2, 3, 4, 5, DateTimeKind.Utc).ToLocalTime().ToString("yyyy-MM-dd HH:mm:ss"), History());
+        }
+
+        [Fact]
         public void Job05_PrivateMessagesShowTheSender()
         {
             this.bob.Send(new Message(new Jid("alice@company.local"), MessageType.chat, "hello alice"));
@@ -139,6 +151,9 @@ namespace MiniClientTests
             Keys("type \"see http://evil.example/x\"");
             Run("xdotool", "key Return");
             Wait(() => received == "see ***");
+            Keys("type \"see http://intranet.company.local/x\"");
+            Run("xdotool", "key Return");
+            Wait(() => received == "see http://intranet.company.local/x");
             Assert.Equal(string.Empty, Ui(AppContext.MainWindow, () => Find<ChatWidgetControl>(AppContext.MainWindow).InputBox.Text));
 
             new Bitmap(8, 8).Save(Path.Combine(Path.GetTempPath(), "clip.png"), System.Drawing.Imaging.ImageFormat.Png);
@@ -162,6 +177,9 @@ namespace MiniClientTests
             File.Delete(Path.Combine(store, "picture8.jpg"));
             this.bob.Send(new Message(new Jid("lobby@conference.company.local"), MessageType.groupchat, "[image:http://localhost:8085/images/picture8.jpg] again"));
             Wait(() => History().Contains("[img:picture8.jpg] again"));
+
+            this.bob.Send(new Message(new Jid("lobby@conference.company.local"), MessageType.groupchat, "[image:http://localhost:8085/images/missing.jpg]"));
+            Wait(() => History().Contains("[image:http://localhost:8085/images/missing.jpg]"));
         }
 
         [Fact]
@@ -229,8 +247,7 @@ namespace MiniClientTests
         private void AssertNoticeExitAndNewLogin(string notice)
         {
             Wait(() => Notice() != null);
-            Dismiss(Notice());
-            Wait(() => !this.run.Thread.IsAlive);
+            Wait(() => Dismiss(Notice()) && !this.run.Thread.IsAlive);
             Wait(() => Log().Split(new[] { notice }, StringSplitOptions.None).Last().Contains("Program start"));
         }
 
@@ -262,6 +279,21 @@ namespace MiniClientTests
             XmppClientConnection other = Client("alice", "MiniChat");
             this.AssertNoticeExitAndNewLogin("You have logged in from another place.");
             other.Close();
+        }
+    }
+}
+
+namespace MiniClientTests
+{
+    public sealed class StringsTableRules
+    {
+        [Fact]
+        public void ThePackerRefusesATextThatOverrunsTheNextId()
+        {
+            string table = Path.Combine(Path.GetTempPath(), "strings-overrun.txt");
+            File.WriteAllLines(table, File.ReadAllLines(Path.Combine(Root, "003_MiniClient/strings.txt")).Select(l => l.StartsWith("1808694682\t") ? l + "*****" : l));
+            string output = Run("dotnet", "msbuild 003_MiniClient/MiniClient.csproj -t:PackStrings -nologo -p:StringsTable=" + table + " -p:IntermediateOutputPath=" + Path.GetTempPath() + "packer/");
+            Assert.Contains("The text of id 1808694682 overruns the next id's offset.", output);
         }
     }
 }

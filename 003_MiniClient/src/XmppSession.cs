@@ -241,6 +241,11 @@ internal sealed class XmppSession
 		if (AppContext.ExitOnConflict && xml.Contains(EncodedStrings.GetString(1808693463)))
 		{
 			isConflicted = true;
+			if (AppContext.MainWindow.InvokeRequired)
+			{
+				AppContext.MainWindow.Invoke(new XmlHandler(OnConflictError), sender, xml);
+				return;
+			}
 			AppContext.ShowNotice(null, EncodedStrings.GetString(1808693288), launchLogin: true);
 			Application.Exit();
 		}
