@@ -15,7 +15,7 @@ internal static class AppContext
     public static LoginDialog   LoginForm;
 
     public static readonly string UploadUrl      = ConfigurationManager.AppSettings["UploadUrl"];
-    public static readonly bool   ExitOnConflict = bool.Parse(ConfigurationManager.AppSettings["ExitOnConflict"] ?? "true");
+    public static readonly bool   ExitOnConflict = bool.Parse(ConfigurationManager.AppSettings["ExitOnConflict"]);
 
     #endregion
 
