@@ -54,7 +54,7 @@ namespace MiniClientTests
         public void Job02c_RightPasswordOpensTheMainWindowAndSavesTheCredentials()
         {
             this.run.LogInToMainWindow();
-            Assert.Contains("<password>secret</password>", File.ReadAllText(Path.Combine(AppContext.GetDataPath(), "login.xml")));
+            Assert.DoesNotContain("secret", File.ReadAllText(Path.Combine(AppContext.GetDataPath(), "login.xml")));
             Assert.Contains("<success", Log());
         }
 
@@ -77,7 +77,7 @@ namespace MiniClientTests
         {
             if (AppContext.MainWindow == null)
             {
-                Assert.Equal("alice", Ui(AppContext.LoginForm, () => AppContext.LoginForm.UserBox.Text));
+                Assert.Equal("alice secret", Ui(AppContext.LoginForm, () => AppContext.LoginForm.UserBox.Text + " " + AppContext.LoginForm.PasswordBox.Text));
                 run.LogInToMainWindow();
             }
         }
@@ -156,11 +156,17 @@ namespace MiniClientTests
             Wait(() => received == "see http://intranet.company.local/x");
             Assert.Equal(string.Empty, Ui(AppContext.MainWindow, () => Find<ChatWidgetControl>(AppContext.MainWindow).InputBox.Text));
 
-            new Bitmap(8, 8).Save(Path.Combine(Path.GetTempPath(), "clip.png"), System.Drawing.Imaging.ImageFormat.Png);
-            System.Diagnostics.Process.Start("xclip", "-selection clipboard -t image/png -i " + Path.Combine(Path.GetTempPath(), "clip.png")).WaitForExit();
-            Keys("key ctrl+v Return");
+            foreach (int size in new[] { 8, 16 })
+            {
+                new Bitmap(size, size).Save(Path.Combine(Path.GetTempPath(), "clip.png"), System.Drawing.Imaging.ImageFormat.Png);
+                System.Diagnostics.Process.Start("xclip", "-selection clipboard -t image/png -i " + Path.Combine(Path.GetTempPath(), "clip.png")).WaitForExit();
+                Run("xdotool", "key ctrl+v");
+                Wait(() => Ui(AppContext.MainWindow, () => Find<ChatWidgetControl>(AppContext.MainWindow).InputBox.Text).Split('[').Length == size / 8 + 1);
+            }
+            Run("xdotool", "key Return");
             Wait(() => received.StartsWith("[image:http://localhost:8085/images/"));
-            Assert.True(File.Exists(Path.Combine("/tmp/miniclient-server/upload", Path.GetFileName(received.TrimEnd(']')))));
+            string[] uploads = System.Text.RegularExpressions.Regex.Matches(received, @"images/(\w+\.jpg)").Cast<System.Text.RegularExpressions.Match>().Select(m => m.Groups[1].Value).ToArray();
+            Assert.Equal(new[] { 8, 16 }, uploads.Select(name => Image.FromFile(Path.Combine("/tmp/miniclient-server/upload", name)).Width));
         }
 
         [Fact]
@@ -254,22 +260,34 @@ namespace MiniClientTests
         [Fact]
         public void Job3b_BeingKickedShowsTheNoticeExitsAndStartsTheLogin()
         {
-            this.run.LogInToMainWindow();
-            XmppClientConnection admin = Client("admin");
-            Presence join = new Presence { To = new Jid("lobby@conference.company.local/admin") };
-            join.AddChild(new agsXMPP.Xml.Dom.Element("x", "http://jabber.org/protocol/muc"));
-            admin.Send(join);
-            Wait(() => Ui(AppContext.MainWindow, () => AppContext.MainWindow.GetRosterView().OccupantList.Items.Contains("admin")));
-            IQ kick = new IQ { Type = IqType.set, To = new Jid("lobby@conference.company.local") };
-            agsXMPP.Xml.Dom.Element query = new agsXMPP.Xml.Dom.Element("query", "http://jabber.org/protocol/muc#admin");
-            agsXMPP.Xml.Dom.Element item = new agsXMPP.Xml.Dom.Element("item");
-            item.SetAttribute("nick", "alice");
-            item.SetAttribute("role", "none");
-            query.AddChild(item);
-            kick.AddChild(query);
-            admin.Send(kick);
+            XmppClientConnection admin = Client("admin"), bob = Client("bob");
+            foreach (XmppClientConnection client in new[] { admin, bob })
+            {
+                Presence join = new Presence { To = new Jid("lobby@conference.company.local/" + client.Username) };
+                join.AddChild(new agsXMPP.Xml.Dom.Element("x", "http://jabber.org/protocol/muc"));
+                client.Send(join);
+                if (client == admin)
+                {
+                    this.run.LogInToMainWindow();
+                }
+            }
+            Wait(() => Ui(AppContext.MainWindow, () => AppContext.MainWindow.GetRosterView().OccupantList.Items.Contains("bob")));
+            foreach (string nick in new[] { "bob", "alice" })
+            {
+                IQ kick = new IQ { Type = IqType.set, To = new Jid("lobby@conference.company.local") };
+                agsXMPP.Xml.Dom.Element query = new agsXMPP.Xml.Dom.Element("query", "http://jabber.org/protocol/muc#admin");
+                agsXMPP.Xml.Dom.Element item = new agsXMPP.Xml.Dom.Element("item");
+                item.SetAttribute("nick", nick);
+                item.SetAttribute("role", "none");
+                query.AddChild(item);
+                kick.AddChild(query);
+                admin.Send(kick);
+                Wait(() => Notice() != null || Ui(AppContext.MainWindow, () => !AppContext.MainWindow.GetRosterView().OccupantList.Items.Contains("bob")));
+                Assert.True(nick == "alice" || Notice() == null, "another occupant's kick ended the program");
+            }
             this.AssertNoticeExitAndNewLogin("You have been removed from the chat room.");
             admin.Close();
+            bob.Close();
         }
 
         [Fact]

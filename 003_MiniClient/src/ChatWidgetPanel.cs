@@ -276,9 +276,9 @@ public sealed class ChatWidgetPanel : UserControl
                     System.IO.Stream stream     = response.GetResponseStream();
                     System.Drawing.Bitmap bitmap
                                                 = new System.Drawing.Bitmap(stream);
+                    bitmap.Save(savePath);
                     stream.Flush();
                     stream.Close();
-                    bitmap.Save(savePath);
                 }
             }
         }
@@ -331,13 +331,15 @@ public sealed class ChatWidgetPanel : UserControl
         byte[] postHeaderBytes          = System.Text.Encoding.UTF8.GetBytes(postHeader);
         byte[] boundaryBytes            = System.Text.Encoding.ASCII.GetBytes(EncodedStrings.GetString( 1808694797 ) + boundary + EncodedStrings.GetString( 1808694932 ));
 
-        if (false == Clipboard.GetDataObject().GetDataPresent(DataFormats.Bitmap))
+        string imagePath                = string.Format(EncodedStrings.GetString( 1808694727 ), AppContext.GetDataPath(), fileName) + EncodedStrings.GetString( 1808694739 );
+
+        if (false == System.IO.File.Exists(imagePath))
         {
             return string.Empty;
         }
 
         System.Drawing.Bitmap bitmap     
-                                        = (System.Drawing.Bitmap)Clipboard.GetDataObject().GetData(DataFormats.Bitmap);
+                                        = new System.Drawing.Bitmap(imagePath);
         System.IO.MemoryStream imgStream 
                                         = new System.IO.MemoryStream();
         bitmap.Save(imgStream, System.Drawing.Imaging.ImageFormat.Jpeg);

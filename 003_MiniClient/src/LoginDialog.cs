@@ -1,6 +1,8 @@
 using System;
 using System.Drawing;
 using System.IO;
+using System.Security.Cryptography;
+using System.Text;
 using System.Windows.Forms;
 using agsXMPP;
 using agsXMPP.Xml.Dom;
@@ -55,7 +57,7 @@ public sealed class LoginDialog : Form
         {
             Login login             = (Login)Element.Parse(File.ReadAllText(settingsPath));
             this.UserBox.Text       = login.Jid.User;
-            this.PasswordBox.Text   = login.Password;
+            this.PasswordBox.Text   = Encoding.UTF8.GetString(ProtectedData.Unprotect(Convert.FromBase64String(login.Password), null, DataProtectionScope.CurrentUser));
         }
 
         AppContext.LoginForm        = this;
@@ -69,7 +71,7 @@ public sealed class LoginDialog : Form
     {
         Login login     = new Login();
         login.Jid       = new Jid(string.Format(EncodedStrings.GetString(1808695264), user, EncodedStrings.GetString(1808695282)));
-        login.Password  = password;
+        login.Password  = Convert.ToBase64String(ProtectedData.Protect(Encoding.UTF8.GetBytes(password), null, DataProtectionScope.CurrentUser));
         login.Resource  = EncodedStrings.GetString(1808679832);
         login.Priority  = 10;
         login.Port      = 5222;

@@ -294,7 +294,7 @@ internal sealed class XmppSession
 			AppContext.MainWindow.BeginInvoke(new PresenceCB(OnRoomPresence), sender, presence, data);
 			return;
 		}
-		if (presence.MucUser.Status != null && (int)presence.MucUser.Status.Code == 307 && (presence.MucUser.Item.Jid == null || presence.MucUser.Item.Jid.Equals(Session.GetInstance().GetMyJid())))
+		if (presence.MucUser.Status != null && (int)presence.MucUser.Status.Code == 307 && (presence.MucUser.Item.Jid == null ? presence.From.Resource == userName : presence.MucUser.Item.Jid.Equals(Session.GetInstance().GetMyJid())))
 		{
 			AppContext.ShowNotice(null, EncodedStrings.GetString(1808693364), launchLogin: true);
 			Application.Exit();

@@ -1,5 +1,8 @@
-// Stand-in for the ChatWidget ActiveX control off Windows: a history above an input line.
+// Stand-in for the ChatWidget ActiveX control off Windows: a history above an input line; a pasted image is kept as images/<id>.png in the data folder.
 using System;
+using System.Drawing;
+using System.Drawing.Imaging;
+using System.IO;
 using System.Windows.Forms;
 
 namespace ChatWidgetLib
@@ -70,7 +73,11 @@ namespace ChatWidgetLib
             else if (e.KeyData == (Keys.Control | Keys.V) && Clipboard.ContainsImage())
             {
                 e.SuppressKeyPress = true;
-                this.InputBox.SelectedText = "[img:" + Guid.NewGuid().ToString("N") + "]";
+                string id = Guid.NewGuid().ToString("N");
+                string path = Path.Combine(AppContext.GetDataPath(), "images", id + ".png");
+                Directory.CreateDirectory(Path.GetDirectoryName(path));
+                ((Bitmap)Clipboard.GetDataObject().GetData(DataFormats.Bitmap)).Save(path, ImageFormat.Png);
+                this.InputBox.SelectedText = "[img:" + id + "]";
             }
         }
 
