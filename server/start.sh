@@ -5,7 +5,7 @@ cd "$(dirname "$0")/.."
 export MINICLIENT_SERVER_DIR=${MINICLIENT_SERVER_DIR:-/tmp/miniclient-server}
 CFG=$PWD/server/prosody.cfg.lua
 mkdir -p "$MINICLIENT_SERVER_DIR" && chown prosody: "$MINICLIENT_SERVER_DIR"
-pkill -f "prosody --config $CFG" && sleep 1
+pkill -f "prosody --config" && sleep 1
 [ "$1" = stop ] && exit 0
 for u in alice bob admin; do prosodyctl --config "$CFG" register $u company.local secret >/dev/null 2>&1 || exit 1; done
 nohup runuser -u prosody -- prosody --config "$CFG" >/dev/null 2>&1 &
