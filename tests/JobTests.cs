@@ -261,16 +261,15 @@ namespace MiniClientTests
         public void Job3b_BeingKickedShowsTheNoticeExitsAndStartsTheLogin()
         {
             XmppClientConnection admin = Client("admin"), bob = Client("bob");
-            foreach (XmppClientConnection client in new[] { admin, bob })
+            Action<XmppClientConnection> join = client =>
             {
-                Presence join = new Presence { To = new Jid("lobby@conference.company.local/" + client.Username) };
-                join.AddChild(new agsXMPP.Xml.Dom.Element("x", "http://jabber.org/protocol/muc"));
-                client.Send(join);
-                if (client == admin)
-                {
-                    this.run.LogInToMainWindow();
-                }
-            }
+                Presence presence = new Presence { To = new Jid("lobby@conference.company.local/" + client.Username) };
+                presence.AddChild(new agsXMPP.Xml.Dom.Element("x", "http://jabber.org/protocol/muc"));
+                client.Send(presence);
+            };
+            join(admin);
+            this.run.LogInToMainWindow();
+            join(bob);
             Wait(() => Ui(AppContext.MainWindow, () => AppContext.MainWindow.GetRosterView().OccupantList.Items.Contains("bob")));
             foreach (string nick in new[] { "bob", "alice" })
             {
