@@ -308,8 +308,8 @@ namespace MiniClientTests
         public void ThePackerRefusesATextThatOverrunsTheNextId()
         {
             string table = Path.Combine(Path.GetTempPath(), "strings-overrun.txt");
-            File.WriteAllLines(table, File.ReadAllLines(Path.Combine(Root, "003_MiniClient/strings.txt")).Select(l => l.StartsWith("1808694682\t") ? l + "*****" : l));
-            string output = Run("dotnet", "msbuild 003_MiniClient/MiniClient.csproj -t:PackStrings -nologo -p:StringsTable=" + table + " -p:IntermediateOutputPath=" + Path.GetTempPath() + "packer/");
+            File.WriteAllLines(table, File.ReadAllLines(Path.Combine(Root, "MiniClient/strings.txt")).Select(l => l.StartsWith("1808694682\t") ? l + "*****" : l));
+            string output = Run("dotnet", "msbuild MiniClient/MiniClient.csproj -t:PackStrings -nologo -p:StringsTable=" + table + " -p:IntermediateOutputPath=" + Path.GetTempPath() + "packer/");
             Assert.Contains("The text of id 1808694682 overruns the next id's offset.", output);
         }
     }
