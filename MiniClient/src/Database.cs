@@ -7,7 +7,7 @@ internal sealed class Database
 {
     #region Member Variables
 
-    private static Database singletone                
+    private static Database singleton                
                                     = null;
 
     private SQLiteConnection        connection
@@ -31,15 +31,15 @@ internal sealed class Database
 
     public static Database GetInstance() 
     {
-        if (singletone == null) 
+        if (singleton == null) 
         {
-            singletone          = new Database();
+            singleton           = new Database();
         }
 
-        return singletone;
+        return singleton;
     }
 
-    public bool Open2() 
+    public bool Open() 
     {
         string connectionString = string.Format( EncodedStrings.GetString( 1808695211 ), AppContext.GetDataPath());
         connection.ConnectionString
@@ -50,7 +50,7 @@ internal sealed class Database
         return true;
     }
 
-    public bool Close2() 
+    public bool Close() 
     {
         command.Dispose();
         connection.Close();

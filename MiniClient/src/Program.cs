@@ -30,7 +30,7 @@ static class Program
         }
 
         // SQLite Open
-        Database.GetInstance().Open2();
+        Database.GetInstance().Open();
         XmppSession.GetInstance().RegisterHandlers();
 
         LoginDialog  loginDialog = new LoginDialog();
@@ -56,7 +56,7 @@ static class Program
         }
 
         // SQLite Close
-        Database.GetInstance().Close2();
+        Database.GetInstance().Close();
     }
     #endregion
 }
