@@ -19,7 +19,7 @@ public sealed class HotKeyManager : IMessageFilter
 
     #region Member Variables
 
-    private Hashtable       HashTable       = new Hashtable();
+    private Hashtable       hotKeyNames     = new Hashtable();
     private IntPtr          Handle;
     private static HotKeyManager
                             singleton;
@@ -88,7 +88,7 @@ public sealed class HotKeyManager : IMessageFilter
 
         RegisterHotKey( Handle, atom, (uint)hotKeyModifiers, (uint)key);
 
-        HashTable[atom]     = name;
+        hotKeyNames[atom]   = name;
 
         return (int)atom;
     }
@@ -97,7 +97,7 @@ public sealed class HotKeyManager : IMessageFilter
     {
         try
         {
-            foreach (uint atom in HashTable.Keys)
+            foreach (uint atom in hotKeyNames.Keys)
             {
                 UnregisterHotKey( Handle, atom);
                 GlobalDeleteAtom(atom);
@@ -112,13 +112,13 @@ public sealed class HotKeyManager : IMessageFilter
     {
         try
         {
-            foreach (uint atom in HashTable.Keys)
+            foreach (uint atom in hotKeyNames.Keys)
             {
-                if (HashTable[atom].Equals(name))
+                if (hotKeyNames[atom].Equals(name))
                 {
                     UnregisterHotKey( Handle, atom);
                     GlobalDeleteAtom(atom);
-                    HashTable.Remove(atom);
+                    hotKeyNames.Remove(atom);
                     break;
                 }
             }
@@ -132,7 +132,7 @@ public sealed class HotKeyManager : IMessageFilter
     {
         Keys keyPressed             = (Keys)(int)msg.WParam & Keys.KeyCode;
 
-        if ((uint)msg.Msg == 0x100) //WM_KEYDOWN
+        if (msg.Msg == 0x100) //WM_KEYDOWN
         {
             if ((Control.ModifierKeys & Keys.Control) > 0)
             {
@@ -148,13 +148,13 @@ public sealed class HotKeyManager : IMessageFilter
             }
         }
 
-        if ((uint)msg.Msg == 0x0312) //WM_HOTKEY
+        if (msg.Msg == 0x0312) //WM_HOTKEY
         {
             uint atom           = (uint)(int)msg.WParam;
 
-            if (HashTable[atom] != null)
+            if (hotKeyNames[atom] != null)
             {
-                if (EncodedStrings.GetString( 1808683269 ).Equals(HashTable[atom]))
+                if (EncodedStrings.GetString( 1808683269 ).Equals(hotKeyNames[atom]))
                 {
                     if (AppContext.MainWindow.Visible)
                     {
@@ -165,7 +165,7 @@ public sealed class HotKeyManager : IMessageFilter
                         AppContext.MainWindow.Show();
                     }
                 }
-                else if( EncodedStrings.GetString( 1808692868 ).Equals( HashTable[ atom ] ))
+                else if( EncodedStrings.GetString( 1808692868 ).Equals( hotKeyNames[ atom ] ))
                 {
                     Process.Start(AppContext.GetDataPath() + EncodedStrings.GetString( 1808685021 ) + EncodedStrings.GetString( 1808692885 ));
                 }
