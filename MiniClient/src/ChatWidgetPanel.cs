@@ -228,16 +228,16 @@ public sealed class ChatWidgetPanel : UserControl
         return text;
     }
 
-    private string RecvImage(string address)
+    private string RecvImage(string body)
     {
-        string text = address;
+        string text = body;
 
         try
         {
             string pattern                      = EncodedStrings.GetString( 1808694672 );
             System.Text.RegularExpressions.Regex imageRegex
                                                 = new System.Text.RegularExpressions.Regex(pattern, System.Text.RegularExpressions.RegexOptions.Multiline);
-            foreach (System.Text.RegularExpressions.Match match in imageRegex.Matches(address))
+            foreach (System.Text.RegularExpressions.Match match in imageRegex.Matches(body))
             {
                 string imageUrl                 = match.Groups[1].Value;
                 string imageName                = System.IO.Path.GetFileNameWithoutExtension(imageUrl);
@@ -284,17 +284,17 @@ public sealed class ChatWidgetPanel : UserControl
         }
         catch
         {
-            text = address;
+            text = body;
         }
 
         return text;
     }
 
-    private static string SendHttpPostFile(string fileName, string href, string realPath, string fileType, System.Collections.Specialized.NameValueCollection parameters, System.Net.CookieContainer cc)
+    private static string SendHttpPostFile(string fileName, string href, string fieldName, string fileType, System.Collections.Specialized.NameValueCollection parameters, System.Net.CookieContainer cc)
     {
-        if (realPath == null || realPath.Length == 0)
+        if (fieldName == null || fieldName.Length == 0)
         {
-            realPath                    = EncodedStrings.GetString( 1808694528 );
+            fieldName                   = EncodedStrings.GetString( 1808694528 );
         }
 
         if (fileType == null || fileType.Length == 0)
@@ -325,7 +325,7 @@ public sealed class ChatWidgetPanel : UserControl
         header.Append(EncodedStrings.GetString( 1808694941 ));
         header.Append(boundary);
         header.Append(EncodedStrings.GetString( 1808694932 ));
-        header.Append(EncodedStrings.GetString( 1808695019 ) + realPath + EncodedStrings.GetString( 1808695006 ) + fileName + EncodedStrings.GetString( 1808694568 ) + EncodedStrings.GetString( 1808694826 ) + EncodedStrings.GetString( 1808694932 ) + EncodedStrings.GetString( 1808694818 ) + fileType + EncodedStrings.GetString( 1808694932 ) + EncodedStrings.GetString( 1808694932 ));
+        header.Append(EncodedStrings.GetString( 1808695019 ) + fieldName + EncodedStrings.GetString( 1808695006 ) + fileName + EncodedStrings.GetString( 1808694568 ) + EncodedStrings.GetString( 1808694826 ) + EncodedStrings.GetString( 1808694932 ) + EncodedStrings.GetString( 1808694818 ) + fileType + EncodedStrings.GetString( 1808694932 ) + EncodedStrings.GetString( 1808694932 ));
 
         string postHeader               = header.ToString();
         byte[] postHeaderBytes          = System.Text.Encoding.UTF8.GetBytes(postHeader);
@@ -350,7 +350,7 @@ public sealed class ChatWidgetPanel : UserControl
 
         System.IO.Stream requestStream  = request.GetRequestStream();
         requestStream.Write(postHeaderBytes, 0, postHeaderBytes.Length);
-        byte[] buffer                   = new byte[checked((uint)System.Math.Min(4096, (int)imgStream.Length))];
+        byte[] buffer                   = new byte[System.Math.Min(4096, (int)imgStream.Length)];
         int bytesRead                   = 0;
 
         while ((bytesRead = imgStream.Read(buffer, 0, buffer.Length)) != 0)
