@@ -8,7 +8,7 @@ namespace MiniClient.Settings
         public Login()
 		{
 			TagName = EncodedStrings.GetString(1808692429);
-            Namespace = (string)null;
+            Namespace = null;
 		}
 
 		public Jid Jid
